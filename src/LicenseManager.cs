@@ -124,6 +124,10 @@ internal static class LicenseManager
         {
             throw new Exception("The attempted operation cannot proceed because the target directory does not exist.");
         }
+        catch (PlatformNotSupportedException)
+        {
+            return false;
+        }
         if (objDS == null)
             return false;
         AuthorizationRuleCollection objRC = objDS.GetAccessRules(true, true, typeof(SecurityIdentifier));
