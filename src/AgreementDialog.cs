@@ -34,8 +34,8 @@ class AgreementDialog : Eto.Forms.Dialog<bool>
         {
             // Request.txt is looked up beside the executing assembly, not in the current working
             // directory.
-            string cNameSpace = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            string txtFile = Path.Combine(cNameSpace, "Request.txt");
+            string assemblyFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            string txtFile = Path.Combine(assemblyFolder, "Request.txt");
             txt.Text = File.ReadAllText(txtFile);
         }
         catch (Exception)
@@ -70,7 +70,7 @@ class AgreementDialog : Eto.Forms.Dialog<bool>
         var layoutT = new Eto.Forms.TableLayout
         {
             Padding = new Eto.Drawing.Padding(5),
-            Spacing = new Eto.Drawing.Size(5, 5),
+            Spacing = spacing,
             Rows =
             {
                 new Eto.Forms.TableRow(buttonLayout),
@@ -84,10 +84,9 @@ class AgreementDialog : Eto.Forms.Dialog<bool>
     private void ChkBox_CheckedChanged(object sender, EventArgs e)
     {
         var checkBox = sender as Eto.Forms.CheckBox;
-        Eto.Forms.CheckBox chkBox = checkBox;
         // Checked is a nullable bool. A null state is treated as unchecked and leaves the button
         // as it is.
-        if (chkBox != null && chkBox.Checked != null && (bool)chkBox.Checked)
+        if (checkBox != null && checkBox.Checked != null && (bool)checkBox.Checked)
         {
             this.DefaultButton.Enabled = true;
         }
