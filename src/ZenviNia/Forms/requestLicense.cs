@@ -7,13 +7,13 @@ namespace ZenviNia.Forms
 {
     public partial class requestLicense : Form
     {
-        internal string licenseKey = "";
+        internal string licenseRequest = "";
         public requestLicense()
         {
             InitializeComponent();
             // Fills the text box and caches the same string, so the mail handler can reuse it
             // without asking LicenseManager again.
-            licenseKey = this.LicenseTextBox.Text = LicenseManager.GetLicenseXml(ggAssembly.friendlyName, ggAssembly.requiredSN);
+            licenseRequest = this.LicenseTextBox.Text = LicenseManager.GetLicenseXml(ggAssembly.friendlyName, ggAssembly.requiredSN);
         }
 
         private void txtBox_TextChanged(object sender, EventArgs e)
@@ -31,14 +31,14 @@ namespace ZenviNia.Forms
             try
             {
                 Process cmd = new Process();
-                string fn = ggAssembly.mailTo;
+                string mailLink = ggAssembly.mailTo;
                 // The licence text is rebuilt only when the cached copy is empty. It is written
                 // back to the text box so both stay the same.
-                if(String.IsNullOrEmpty(licenseKey))
-                    licenseKey = this.LicenseTextBox.Text = LicenseManager.GetLicenseXml(ggAssembly.friendlyName, ggAssembly.requiredSN);
+                if(String.IsNullOrEmpty(licenseRequest))
+                    licenseRequest = this.LicenseTextBox.Text = LicenseManager.GetLicenseXml(ggAssembly.friendlyName, ggAssembly.requiredSN);
                 // The licence text is appended to the mail link as is, without URL encoding.
-                fn += ggAssembly.mailLicText + licenseKey;
-                cmd.StartInfo.FileName = fn;
+                mailLink += ggAssembly.mailLicText + licenseRequest;
+                cmd.StartInfo.FileName = mailLink;
                 cmd.Start();
             }
             catch (Exception)
