@@ -199,19 +199,19 @@ internal static class LicenseManager
         ggBasic.printMessage(StringResources.LookupString(31472));
         return true;
     }
-    internal static string GetLicenseXml(string path, string strLicense)
+    internal static string GetLicenseXml(string product, string version)
     {
-        return BuildLicenseRequest(path, strLicense, 0);
+        return BuildLicenseRequest(product, version, 0);
     }
     /// <summary>
     /// Generates the telviRa license request xml file
     /// </summary>
-    /// <param name="path"></param>
-    /// <param name="strLicense"></param>
+    /// <param name="product">Name of the product to request</param>
+    /// <param name="version">Version of that product</param>
     /// <returns></returns>
-    private static string BuildLicenseRequest(string path, string strLicense, int trialMinutes)
+    private static string BuildLicenseRequest(string product, string version, int trialMinutes)
     {
-        string Program = string.IsNullOrEmpty(path) ? ggAssembly.PROGRAM : path;
+        string Program = string.IsNullOrEmpty(product) ? ggAssembly.PROGRAM : product;
         LoadMacAddress();
         string lrPath = ConfigFile;
 
@@ -222,10 +222,10 @@ internal static class LicenseManager
         XmlElement root = doc.CreateElement(RootElement);
         doc.AppendChild(root);
 
-        XmlElement xmlMachinName = doc.CreateElement(StringResources.LookupString(31454));
-        xmlMachinName.InnerText = StringResources.LookupString(31273);
-        try { xmlMachinName.InnerText = Environment.MachineName; } catch (Exception) { }
-        root.AppendChild(xmlMachinName);
+        XmlElement xmlMachineName = doc.CreateElement(StringResources.LookupString(31454));
+        xmlMachineName.InnerText = StringResources.LookupString(31273);
+        try { xmlMachineName.InnerText = Environment.MachineName; } catch (Exception) { }
+        root.AppendChild(xmlMachineName);
         XmlElement xmlDomain = doc.CreateElement(StringResources.LookupString(31265));
         xmlDomain.InnerText = Environment.UserDomainName;
 
@@ -243,7 +243,7 @@ internal static class LicenseManager
         root.AppendChild(xmlCurDate);
 
         HashSet<string> hashProducts = new HashSet<string>();
-        bool isAll = string.Compare(path, StringResources.LookupString(31233)) == 0;
+        bool isAll = string.Compare(product, StringResources.LookupString(31233)) == 0;
         if (trialMinutes > 0)
         {
             String UpToDates = StringResources.LookupString(31257) + ggBasic.ggDateToString(expire, true);
@@ -292,12 +292,11 @@ internal static class LicenseManager
 
             if (!isAll)
             {
-                string version = ggAssembly.PROGVERSION;
                 if (!hashProducts.Contains(Program))
                 {
                     XmlElement xmlProduct = doc.CreateElement(ComponentElement);
                     xmlProduct.SetAttribute(NameAttribute, Program);
-                    xmlProduct.SetAttribute(VersionAttribute, version);
+                    xmlProduct.SetAttribute(VersionAttribute, ggAssembly.PROGVERSION);
                     xmlProduct.InnerText = UpToDates;
                     root.AppendChild(xmlProduct);
                     hashProducts.Add(Program);
@@ -329,11 +328,11 @@ internal static class LicenseManager
                 File.Delete(lrPath);
         }
         string expireText = ggBasic.ggDateToString(expire, false);
-        if (!string.IsNullOrEmpty(path) && !hashProducts.Contains(Program))
+        if (!string.IsNullOrEmpty(product) && !hashProducts.Contains(Program))
         {
             XmlElement xmlRequested = doc.CreateElement(ComponentElement);
-            xmlRequested.SetAttribute(NameAttribute, path);
-            xmlRequested.SetAttribute(VersionAttribute, strLicense);
+            xmlRequested.SetAttribute(NameAttribute, product);
+            xmlRequested.SetAttribute(VersionAttribute, version);
             xmlRequested.InnerText = string.Compare(Program, StringResources.LookupString(31254), true) == 0 ? StringResources.LookupString(31342) : StringResources.LookupString(31257) + expireText;
             root.AppendChild(xmlRequested);
             hashProducts.Add(Program);
@@ -369,7 +368,7 @@ internal static class LicenseManager
             foreach (FileInfo file in librariesInfo.GetFiles(StringResources.LookupString(30114), SearchOption.AllDirectories))
             {
                 string name = file.Name.Substring(0, file.Name.Length - 4);
-                if (string.Compare(path, name, true) != 0 && !hashProducts.Contains(name))
+                if (string.Compare(product, name, true) != 0 && !hashProducts.Contains(name))
                 {
                     if (name.StartsWith("rhino") || string.Compare(name, StringResources.LookupString(31254), true) == 0)
                     {
@@ -397,7 +396,7 @@ internal static class LicenseManager
                 foreach (FileInfo file in folderInfo.GetFiles(StringResources.LookupString(30114)))
                 {
                     string name = file.Name.Substring(0, file.Name.Length - 4);
-                    if (string.Compare(path, name, true) != 0 && !hashProducts.Contains(name))
+                    if (string.Compare(product, name, true) != 0 && !hashProducts.Contains(name))
                     {
                         XmlElement xmlProduct = doc.CreateElement(ComponentElement);
                         xmlProduct.SetAttribute(NameAttribute, name);
@@ -538,19 +537,19 @@ internal static class LicenseManager
     {
         return QueryLicense(true, "", ref outMess);
     }
-    private static LicenseStatus QueryLicense(bool update, string overridePath, ref string outMess)
+    private static LicenseStatus QueryLicense(bool update, string product, ref string outMess)
     {
-        return CheckLicense(update, overridePath, ref outMess);
+        return CheckLicense(update, product, ref outMess);
     }
 
-    private static LicenseStatus CheckLicense(bool update, string overridePath, ref string outMess)
+    private static LicenseStatus CheckLicense(bool update, string product, ref string outMess)
     {
         if (CurrentStatus == LicenseStatus.Blocked)
             return CurrentStatus;
         if (ValidUntil > DateTime.UtcNow)
             return CurrentStatus;
         ShowWarnings = false;
-        LicenseStatus status = ReadLicense("", overridePath, ref outMess);
+        LicenseStatus status = ReadLicense("", product, ref outMess);
         if (status == LicenseStatus.Valid)
             return status;
 
@@ -593,7 +592,7 @@ internal static class LicenseManager
                             xmlURL = docReg.GetElementsByTagName(StringResources.LookupString(30639));
                             if (xmlURL.Count > 0)
                                 serverTrialDays = int.Parse(xmlURL[0].InnerText);
-                            string lrRequest = BuildLicenseRequest(overridePath, "", serverTrialDays);
+                            string lrRequest = BuildLicenseRequest(product, "", serverTrialDays);
                             try
                             {
                                 string responseXml = client.LicenseRequest(strURL, lrRequest
@@ -619,7 +618,7 @@ internal static class LicenseManager
                                     }
                                     catch (Exception) { }
 
-                                    status = ReadLicense(responseXml, overridePath, ref outMess);
+                                    status = ReadLicense(responseXml, product, ref outMess);
                                     if (status == LicenseStatus.Valid)
                                         ggBasic.printMessage("Valid License Revalidated by later Server Check from Server : Trial Period " + serverTrialDays.ToString() + " days");
                                     else if (string.IsNullOrEmpty(outMess))
@@ -666,13 +665,13 @@ internal static class LicenseManager
     /// Checks the license data against the signature, this computer and the product dates
     /// </summary>
     /// <param name="xmlLicRespData">License Request Repsonse from the license server</param>
-    /// <param name="strPath">Name of the product to check</param>
+    /// <param name="product">Name of the product to check</param>
     /// <returns>Status of license validity for the product</returns>
-    private static LicenseStatus ReadLicense(string xmlLicRespData, string strPath, ref string outMess)
+    private static LicenseStatus ReadLicense(string xmlLicRespData, string product, ref string outMess)
     {
         try
         {
-            string program = string.IsNullOrEmpty(strPath) ? ggAssembly.PROGRAM : strPath;
+            string program = string.IsNullOrEmpty(product) ? ggAssembly.PROGRAM : product;
             DateTime now = DateTime.UtcNow;
 
             string missReg = StringResources.LookupString(30494) + AppInfo.ProductTitle + StringResources.LookupString(30398);
@@ -801,7 +800,7 @@ internal static class LicenseManager
                                 }
                             }
                         }
-                        outMess = outMess + strPath + " not registered.\r\n";
+                        outMess = outMess + product + " not registered.\r\n";
                         return LicenseStatus.Invalid;
                     }
                 }
