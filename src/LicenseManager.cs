@@ -580,10 +580,10 @@ internal static class LicenseManager
                 try
                 {
                     EndpointAddress address = new EndpointAddress(StringResources.LookupString(29704));
-                    BasicHttpBinding _httpbinding = new BasicHttpBinding();
-                    _httpbinding.UseDefaultWebProxy = true;
+                    BasicHttpBinding httpBinding = new BasicHttpBinding();
+                    httpBinding.UseDefaultWebProxy = true;
 
-                    using (ZenviNia.MellaVex.ServiceRalbeTiaClient client = new ZenviNia.MellaVex.ServiceRalbeTiaClient(_httpbinding, address))
+                    using (ZenviNia.MellaVex.ServiceRalbeTiaClient client = new ZenviNia.MellaVex.ServiceRalbeTiaClient(httpBinding, address))
                     {
                         if (client != null && lastServerCheck.AddMinutes(1) > DateTime.UtcNow)
                         {
@@ -686,9 +686,9 @@ internal static class LicenseManager
                     outMess += "\r\nOrganization Administrator identified error in network registry. This localized application update is required \r\n" + missReg;
                     return LicenseStatus.Unknown;
                 }
-                StreamReader tw3 = new StreamReader(ConfigFile, Encoding.UTF8);
-                licenseData = tw3.ReadToEnd();
-                tw3.Close();
+                StreamReader reader = new StreamReader(ConfigFile, Encoding.UTF8);
+                licenseData = reader.ReadToEnd();
+                reader.Close();
             }
             if (string.IsNullOrEmpty(licenseData))
             {
@@ -717,24 +717,23 @@ internal static class LicenseManager
                 return LicenseStatus.Invalid;
             }
             DateTime end = DateTime.UtcNow;
-            XmlNodeList userNames = licenseXml.GetElementsByTagName(MacAddressElement);
-            if (userNames == null)
+            XmlNodeList nodes = licenseXml.GetElementsByTagName(MacAddressElement);
+            if (nodes == null)
             {
                 outMess += StringResources.LookupString(29611);
                 return LicenseStatus.Invalid;
             }
-            for (int i = 0; i < userNames.Count; i++)
+            for (int i = 0; i < nodes.Count; i++)
             {
-                MacAddress = userNames[i].InnerText;
-                XmlNode item = userNames[i];
+                MacAddress = nodes[i].InnerText;
                 if (MacMatches())
                 {
-                    userNames = licenseXml.GetElementsByTagName(ComponentElement);
-                    if (userNames != null)
+                    nodes = licenseXml.GetElementsByTagName(ComponentElement);
+                    if (nodes != null)
                     {
-                        for (int j = 0; j < userNames.Count; j++)
+                        for (int j = 0; j < nodes.Count; j++)
                         {
-                            item = userNames[j];
+                            XmlNode item = nodes[j];
                             int major = 100;
                             if (string.Compare(item.Attributes[NameAttribute].Value, program, true) == 0)
                             {
@@ -743,8 +742,7 @@ internal static class LicenseManager
                                 {
                                     DateTime minVer = DateTime.Now.AddDays(5);
                                     ggBasic.parseSSIDate(ver.Value, ref minVer);
-                                    DateTime tddd = ZenviNia.Timestamp.BuildAt;
-                                    if (minVer < tddd)
+                                    if (minVer < ZenviNia.Timestamp.BuildAt)
                                     {
                                         outMess = StringResources.LookupString(29117);
                                         return LicenseStatus.Unknown;
@@ -788,8 +786,7 @@ internal static class LicenseManager
                                             else
                                                 MessageBox.Show(extMessage, "License: 4rt9n98hkoky48ueh6cx4896nr4topr6mnsjlycrmysomvrsy4rrkrnfdmrysuf6chlevohlrymorywsfyhth8mr4wrrblloh8horlglo7lavulwbkuyrftcqedia6tast6niak1antdruftrafnemyagrymy8rfmvtvwsrsnhens", MessageBoxButtons.OK);
                                         }
-                                        DateTime tmsm = DateTime.UtcNow;
-                                        ValidUntil = tmsm.AddMinutes(25);
+                                        ValidUntil = DateTime.UtcNow.AddMinutes(25);
                                         CurrentStatus = LicenseStatus.Valid;
                                         return LicenseStatus.Valid;
                                     }
