@@ -648,8 +648,8 @@ internal static class LicenseManager
             }
             if (ShowWarnings)
             {
-                const String PROGRAM = "Set Karamba3D License";
-                MessageBox.Show(outMess, PROGRAM, MessageBoxButtons.OK);
+                const String Caption = "Set Karamba3D License";
+                MessageBox.Show(outMess, Caption, MessageBoxButtons.OK);
             }
             if (status == LicenseStatus.Unknown)
                 MarkUnlicensed();
@@ -862,18 +862,18 @@ internal static class LicenseManager
         }
 
         StreamReader reader = new StreamReader(ofd.FileName, Encoding.UTF8);
-        String licenseD = reader.ReadToEnd();
+        String licenseText = reader.ReadToEnd();
         reader.Close();
-        String[] buName = licenseD.Split(StringResources.LookupString(29506).ToCharArray());
+        String[] parts = licenseText.Split(StringResources.LookupString(29506).ToCharArray());
         string lrData = StringResources.LookupString(29504);
         int i = 2;
-        int j = buName.GetUpperBound(0) + 1;
-        while (i < j && (buName[i].Trim().StartsWith("<!") || buName[i] == ""))
+        int j = parts.GetUpperBound(0) + 1;
+        while (i < j && (parts[i].Trim().StartsWith("<!") || parts[i] == ""))
             i++;
         while (i < j)
         {
-            if (buName[i] != "")
-                lrData = lrData + buName[i] + StringResources.LookupString(29506);
+            if (parts[i] != "")
+                lrData = lrData + parts[i] + StringResources.LookupString(29506);
             i++;
         }
 
@@ -882,26 +882,26 @@ internal static class LicenseManager
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(lrData);
 
-            XmlNodeList root = doc.GetElementsByTagName(StringResources.LookupString(29370));
-            String fnam = root == null || root.Count == 0 ? ConfigFile : ConfigUR;
+            XmlNodeList registryNodes = doc.GetElementsByTagName(StringResources.LookupString(29370));
+            String fnam = registryNodes == null || registryNodes.Count == 0 ? ConfigFile : ConfigUR;
             XmlTextWriter xtw = new XmlTextWriter(fnam, Encoding.UTF8);
             xtw.Formatting = Formatting.Indented;
             doc.WriteTo(xtw);
             xtw.Flush();
             xtw.Close();
-            if (File.Exists(fnam) && CheckLicense(true, ggAssembly.PROGRAM, ref licenseD) == LicenseStatus.Valid)
+            if (File.Exists(fnam) && CheckLicense(true, ggAssembly.PROGRAM, ref licenseText) == LicenseStatus.Valid)
             {
-                const String PROGRAM = "New License Registration";
+                const String Caption = "New License Registration";
                 string successMessage = "Valid License Registered";
-                MessageBox.Show(successMessage, PROGRAM);
+                MessageBox.Show(successMessage, Caption);
                 return true;
             }
         }
         catch (Exception)
         {
-            if (licenseD == "")
-                licenseD = StringResources.LookupString(29333);
-            Clipboard.SetText(licenseD);
+            if (licenseText == "")
+                licenseText = StringResources.LookupString(29333);
+            Clipboard.SetText(licenseText);
             MessageBox.Show("IT denied required access to file from organization localized Os.\r\nInformation with the network registry location may be invalid.", StringResources.LookupString(29556), MessageBoxButtons.OK, MessageBoxIcon.Hand);
             return false;
         }
