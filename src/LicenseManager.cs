@@ -557,7 +557,7 @@ internal static class LicenseManager
         {
             DateTime earlierCheckTime = lastServerCheck.AddMinutes(1);
             bool flagFileExists = File.Exists(ConfigUR);
-            while (flagFileExists && update && earlierCheckTime < DateTime.UtcNow)
+            if (flagFileExists && update && earlierCheckTime < DateTime.UtcNow)
             {
                 lastServerCheck = DateTime.UtcNow;
                 StreamReader reader = new StreamReader(ConfigUR, Encoding.UTF8);
@@ -812,12 +812,8 @@ internal static class LicenseManager
     }
     internal static bool ResetLicense()
     {
-        while (File.Exists(ConfigFile))
-        {
-            string destFile = ConfigFile;
-            File.Delete(destFile);
-            break;
-        }
+        if (File.Exists(ConfigFile))
+            File.Delete(ConfigFile);
         Directory.SetCreationTime(ConfigDir, DateTime.Now.AddDays(99));
         ggBasic.printMessage("telviRa License Deregistered for machine : " + MacAddress);
         return true;
