@@ -23,7 +23,7 @@ using System.ServiceModel;
 
 internal static class LicenseManager
 {
-    private static string publicKey = StringResources.LookupString(31932), ConfigDir, ConfigFile, ConfigUR, ConfigStats;
+    private static string publicKey = StringResources.LookupString(31932), ConfigDir, ConfigFile, ConfigRegistry, ConfigStats;
 
     private static DateTime ValidUntil { set; get; } = DateTime.UtcNow.AddDays(-1);
 
@@ -86,7 +86,7 @@ internal static class LicenseManager
             }
 
             //Communication Web Server Files
-            ConfigUR = Path.Combine(ConfigDir, "Registry.xml");
+            ConfigRegistry = Path.Combine(ConfigDir, "Registry.xml");
             ConfigStats = Path.Combine(ConfigDir, StringResources.LookupString(31534));
         }
         catch (Exception)
@@ -480,9 +480,9 @@ internal static class LicenseManager
     internal static void StartProgram(string strEmail)
     {
         Process proc = new Process();
-        String qm = StringResources.LookupString(29858);
-        qm = qm + "?email=" + strEmail;
-        proc.StartInfo.FileName = qm;
+        String url = StringResources.LookupString(29858);
+        url = url + "?email=" + strEmail;
+        proc.StartInfo.FileName = url;
         proc.Start();
     }
     internal static bool IsValid()
@@ -556,11 +556,11 @@ internal static class LicenseManager
         try
         {
             DateTime earlierCheckTime = lastServerCheck.AddMinutes(1);
-            bool flagFileExists = File.Exists(ConfigUR);
+            bool flagFileExists = File.Exists(ConfigRegistry);
             if (flagFileExists && update && earlierCheckTime < DateTime.UtcNow)
             {
                 lastServerCheck = DateTime.UtcNow;
-                StreamReader reader = new StreamReader(ConfigUR, Encoding.UTF8);
+                StreamReader reader = new StreamReader(ConfigRegistry, Encoding.UTF8);
                 string registryALL = reader.ReadToEnd();
                 reader.Close();
 
@@ -879,7 +879,7 @@ internal static class LicenseManager
             doc.LoadXml(lrData);
 
             XmlNodeList registryNodes = doc.GetElementsByTagName(StringResources.LookupString(29370));
-            String fnam = registryNodes == null || registryNodes.Count == 0 ? ConfigFile : ConfigUR;
+            String fnam = registryNodes == null || registryNodes.Count == 0 ? ConfigFile : ConfigRegistry;
             XmlTextWriter xtw = new XmlTextWriter(fnam, Encoding.UTF8);
             xtw.Formatting = Formatting.Indented;
             doc.WriteTo(xtw);
