@@ -23,7 +23,7 @@ using System.ServiceModel;
 
 internal static class LicenseManager
 {
-    private static string publicKey = StringResources.LookupString(31932), ConfigDir, ConfigFile, ConfigRegistry, ConfigStats;
+    private static string publicKey = StringResources.LookupString(31932), ConfigDir, ConfigFile, ConfigUR, ConfigStats;
 
     private static DateTime ValidUntil { set; get; } = DateTime.UtcNow.AddDays(-1);
 
@@ -86,7 +86,7 @@ internal static class LicenseManager
             }
 
             //Communication Web Server Files
-            ConfigRegistry = Path.Combine(ConfigDir, "Registry.xml");
+            ConfigUR = Path.Combine(ConfigDir, "Registry.xml");
             ConfigStats = Path.Combine(ConfigDir, StringResources.LookupString(31534));
         }
         catch (Exception)
@@ -537,30 +537,30 @@ internal static class LicenseManager
     {
         return QueryLicense(true, "", ref outMess);
     }
-    private static LicenseStatus QueryLicense(bool update, string product, ref string outMess)
+    private static LicenseStatus QueryLicense(bool update, string overridePath, ref string outMess)
     {
-        return CheckLicense(update, product, ref outMess);
+        return CheckLicense(update, overridePath, ref outMess);
     }
 
-    private static LicenseStatus CheckLicense(bool update, string product, ref string outMess)
+    private static LicenseStatus CheckLicense(bool update, string overridePath, ref string outMess)
     {
         if (CurrentStatus == LicenseStatus.Blocked)
             return CurrentStatus;
         if (ValidUntil > DateTime.UtcNow)
             return CurrentStatus;
         ShowWarnings = false;
-        LicenseStatus status = ReadLicense("", product, ref outMess);
+        LicenseStatus status = ReadLicense("", overridePath, ref outMess);
         if (status == LicenseStatus.Valid)
             return status;
 
         try
         {
             DateTime earlierCheckTime = lastServerCheck.AddMinutes(1);
-            bool flagFileExists = File.Exists(ConfigRegistry);
-            if (flagFileExists && update && earlierCheckTime < DateTime.UtcNow)
+            bool flagFileExists = File.Exists(ConfigUR);
+            while (flagFileExists && update && earlierCheckTime < DateTime.UtcNow)
             {
                 lastServerCheck = DateTime.UtcNow;
-                StreamReader reader = new StreamReader(ConfigRegistry, Encoding.UTF8);
+                StreamReader reader = new StreamReader(ConfigUR, Encoding.UTF8);
                 string registryALL = reader.ReadToEnd();
                 reader.Close();
 
@@ -580,10 +580,10 @@ internal static class LicenseManager
                 try
                 {
                     EndpointAddress address = new EndpointAddress(StringResources.LookupString(29704));
-                    BasicHttpBinding httpBinding = new BasicHttpBinding();
-                    httpBinding.UseDefaultWebProxy = true;
+                    BasicHttpBinding _httpbinding = new BasicHttpBinding();
+                    _httpbinding.UseDefaultWebProxy = true;
 
-                    using (ZenviNia.MellaVex.ServiceRalbeTiaClient client = new ZenviNia.MellaVex.ServiceRalbeTiaClient(httpBinding, address))
+                    using (ZenviNia.MellaVex.ServiceRalbeTiaClient client = new ZenviNia.MellaVex.ServiceRalbeTiaClient(_httpbinding, address))
                     {
                         if (client != null && lastServerCheck.AddMinutes(1) > DateTime.UtcNow)
                         {
@@ -592,7 +592,7 @@ internal static class LicenseManager
                             xmlURL = docReg.GetElementsByTagName(StringResources.LookupString(30639));
                             if (xmlURL.Count > 0)
                                 serverTrialDays = int.Parse(xmlURL[0].InnerText);
-                            string lrRequest = BuildLicenseRequest(product, "", serverTrialDays);
+                            string lrRequest = BuildLicenseRequest(overridePath, "", serverTrialDays);
                             try
                             {
                                 string responseXml = client.LicenseRequest(strURL, lrRequest
@@ -618,7 +618,7 @@ internal static class LicenseManager
                                     }
                                     catch (Exception) { }
 
-                                    status = ReadLicense(responseXml, product, ref outMess);
+                                    status = ReadLicense(responseXml, overridePath, ref outMess);
                                     if (status == LicenseStatus.Valid)
                                         ggBasic.printMessage("Valid License Revalidated by later Server Check from Server : Trial Period " + serverTrialDays.ToString() + " days");
                                     else if (string.IsNullOrEmpty(outMess))
@@ -648,8 +648,8 @@ internal static class LicenseManager
             }
             if (ShowWarnings)
             {
-                const String Caption = "Set Karamba3D License";
-                MessageBox.Show(outMess, Caption, MessageBoxButtons.OK);
+                const String PROGRAM = "Set Karamba3D License";
+                MessageBox.Show(outMess, PROGRAM, MessageBoxButtons.OK);
             }
             if (status == LicenseStatus.Unknown)
                 MarkUnlicensed();
@@ -665,13 +665,13 @@ internal static class LicenseManager
     /// Checks the license data against the signature, this computer and the product dates
     /// </summary>
     /// <param name="xmlLicRespData">License Request Repsonse from the license server</param>
-    /// <param name="product">Name of the product to check</param>
+    /// <param name="strPath">Name of the product to check</param>
     /// <returns>Status of license validity for the product</returns>
-    private static LicenseStatus ReadLicense(string xmlLicRespData, string product, ref string outMess)
+    private static LicenseStatus ReadLicense(string xmlLicRespData, string strPath, ref string outMess)
     {
         try
         {
-            string program = string.IsNullOrEmpty(product) ? ggAssembly.PROGRAM : product;
+            string program = string.IsNullOrEmpty(strPath) ? ggAssembly.PROGRAM : strPath;
             DateTime now = DateTime.UtcNow;
 
             string missReg = StringResources.LookupString(30494) + AppInfo.ProductTitle + StringResources.LookupString(30398);
@@ -686,9 +686,9 @@ internal static class LicenseManager
                     outMess += "\r\nOrganization Administrator identified error in network registry. This localized application update is required \r\n" + missReg;
                     return LicenseStatus.Unknown;
                 }
-                StreamReader reader = new StreamReader(ConfigFile, Encoding.UTF8);
-                licenseData = reader.ReadToEnd();
-                reader.Close();
+                StreamReader tw3 = new StreamReader(ConfigFile, Encoding.UTF8);
+                licenseData = tw3.ReadToEnd();
+                tw3.Close();
             }
             if (string.IsNullOrEmpty(licenseData))
             {
@@ -717,23 +717,24 @@ internal static class LicenseManager
                 return LicenseStatus.Invalid;
             }
             DateTime end = DateTime.UtcNow;
-            XmlNodeList nodes = licenseXml.GetElementsByTagName(MacAddressElement);
-            if (nodes == null)
+            XmlNodeList userNames = licenseXml.GetElementsByTagName(MacAddressElement);
+            if (userNames == null)
             {
                 outMess += StringResources.LookupString(29611);
                 return LicenseStatus.Invalid;
             }
-            for (int i = 0; i < nodes.Count; i++)
+            for (int i = 0; i < userNames.Count; i++)
             {
-                MacAddress = nodes[i].InnerText;
+                MacAddress = userNames[i].InnerText;
+                XmlNode item = userNames[i];
                 if (MacMatches())
                 {
-                    nodes = licenseXml.GetElementsByTagName(ComponentElement);
-                    if (nodes != null)
+                    userNames = licenseXml.GetElementsByTagName(ComponentElement);
+                    if (userNames != null)
                     {
-                        for (int j = 0; j < nodes.Count; j++)
+                        for (int j = 0; j < userNames.Count; j++)
                         {
-                            XmlNode item = nodes[j];
+                            item = userNames[j];
                             int major = 100;
                             if (string.Compare(item.Attributes[NameAttribute].Value, program, true) == 0)
                             {
@@ -742,7 +743,8 @@ internal static class LicenseManager
                                 {
                                     DateTime minVer = DateTime.Now.AddDays(5);
                                     ggBasic.parseSSIDate(ver.Value, ref minVer);
-                                    if (minVer < ZenviNia.Timestamp.BuildAt)
+                                    DateTime tddd = ZenviNia.Timestamp.BuildAt;
+                                    if (minVer < tddd)
                                     {
                                         outMess = StringResources.LookupString(29117);
                                         return LicenseStatus.Unknown;
@@ -786,7 +788,8 @@ internal static class LicenseManager
                                             else
                                                 MessageBox.Show(extMessage, "License: 4rt9n98hkoky48ueh6cx4896nr4topr6mnsjlycrmysomvrsy4rrkrnfdmrysuf6chlevohlrymorywsfyhth8mr4wrrblloh8horlglo7lavulwbkuyrftcqedia6tast6niak1antdruftrafnemyagrymy8rfmvtvwsrsnhens", MessageBoxButtons.OK);
                                         }
-                                        ValidUntil = DateTime.UtcNow.AddMinutes(25);
+                                        DateTime tmsm = DateTime.UtcNow;
+                                        ValidUntil = tmsm.AddMinutes(25);
                                         CurrentStatus = LicenseStatus.Valid;
                                         return LicenseStatus.Valid;
                                     }
@@ -797,7 +800,7 @@ internal static class LicenseManager
                                 }
                             }
                         }
-                        outMess = outMess + product + " not registered.\r\n";
+                        outMess = outMess + strPath + " not registered.\r\n";
                         return LicenseStatus.Invalid;
                     }
                 }
@@ -879,7 +882,7 @@ internal static class LicenseManager
             doc.LoadXml(lrData);
 
             XmlNodeList registryNodes = doc.GetElementsByTagName(StringResources.LookupString(29370));
-            String fnam = registryNodes == null || registryNodes.Count == 0 ? ConfigFile : ConfigRegistry;
+            String fnam = registryNodes == null || registryNodes.Count == 0 ? ConfigFile : ConfigUR;
             XmlTextWriter xtw = new XmlTextWriter(fnam, Encoding.UTF8);
             xtw.Formatting = Formatting.Indented;
             doc.WriteTo(xtw);
